@@ -1,0 +1,98 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+using System.Runtime.InteropServices;
+using System.IO;
+
+namespace Updator
+{
+    public class EncryptDescrypt
+    {
+        [DllImport("KERNEL32.DLL", EntryPoint = "RtlZeroMemory")]
+        public static extern bool ZeroMemory(IntPtr Destination, int Length);
+        public string GenerateKey()
+        {
+            // Create an instance of Symetric Algorithm. Key and IV is generated automatically.
+            DESCryptoServiceProvider desCrypto = (DESCryptoServiceProvider)DESCryptoServiceProvider.Create();
+            return ASCIIEncoding.ASCII.GetString(desCrypto.Key);
+        }
+
+        public void EncryptFile(string inputFile, string outputFile, string skey)
+        {
+
+            try
+            {
+                using (RijndaelManaged encryptor = new RijndaelManaged())
+                {
+                    byte[] key = UTF8Encoding.UTF8.GetBytes(skey);
+
+                    byte[] IV = UTF8Encoding.UTF8.GetBytes(skey);
+                    using (FileStream fsCrypt = new FileStream(outputFile, FileMode.Create))
+                    {
+                        using (ICryptoTransform encryptor1 = encryptor.CreateEncryptor(key, IV))
+                        {
+                            using (CryptoStream cryptostream = new CryptoStream(fsCrypt, encryptor1, CryptoStreamMode.Write))
+                            {
+
+                                using (FileStream fsIn = new FileStream(inputFile, FileMode.Open))
+                                {
+                                    
+                                    int data;
+                                    while ((data = fsIn.ReadByte()) != -1)
+                                    {
+                                        cryptostream.WriteByte((byte)data);
+                                    }
+                                }
+                            }
+                        }
+                    }
+
+                }
+            }
+            catch (Exception ex)
+            {
+            }
+        }
+
+        public bool DecryptFile(string inputFile, string outputFile, string skey)
+        {
+            try
+            {
+
+            using (RijndaelManaged encryptor = new RijndaelManaged())
+            {
+                byte[] key = UTF8Encoding.UTF8.GetBytes(skey);
+
+                    byte[] IV = UTF8Encoding.UTF8.GetBytes(skey);
+                
+                using (FileStream fsCrypt = new FileStream(inputFile, FileMode.Open))
+                    {
+                        using (FileStream fsOut = new FileStream(outputFile, FileMode.Create))
+                        {
+                            using (ICryptoTransform encryptor1 = encryptor.CreateDecryptor(key, IV))
+                            {
+                                using (CryptoStream cryptostream = new CryptoStream(fsCrypt, encryptor1, CryptoStreamMode.Read))
+                                {
+                                    int data;
+                                    while ((data = cryptostream.ReadByte()) != -1)
+                                    {
+                                        fsOut.WriteByte((byte)data);
+                                    }
+                                }
+                            }
+                        }
+
+                    }
+
+                }
+
+                return true;
+
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+    }
+}
