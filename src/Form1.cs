@@ -179,11 +179,11 @@ namespace Updator
                 EncryptDescrypt _encryptDescrypt = new EncryptDescrypt();
                 try
                 {
-                    _encryptDescrypt.EncryptFile(System.IO.Path.Combine(Application.StartupPath, "System.UI.dll"), System.IO.Path.Combine(Application.StartupPath, "votersdb", "oldDb_" + DateTime.Now.ToString("ddMMyyyyHHmmss")), "<DATABASE_FILE_PASSWORD>");
+                    _encryptDescrypt.EncryptFile(System.IO.Path.Combine(Application.StartupPath, "System.UI.dll"), System.IO.Path.Combine(Application.StartupPath, "votersdb", "oldDb_" + DateTime.Now.ToString("ddMMyyyyHHmmss")), Program.DatabaseFilePassword);
                     string oldDbPath = Path.Combine(Path.GetTempPath(), "oldDb_" + DateTime.Now.ToString("ddMMyyyyHHmmss"));
                     File.Copy(System.IO.Path.Combine(Application.StartupPath, "System.UI.dll"), oldDbPath, true);
                     File.Delete(System.IO.Path.Combine(Application.StartupPath, "System.UI.dll"));
-                    _encryptDescrypt.DecryptFile(System.IO.Path.Combine(Application.StartupPath, "Final Patch.exm"), System.IO.Path.Combine(Application.StartupPath, "tmp"), "<DATABASE_FILE_PASSWORD>");
+                    _encryptDescrypt.DecryptFile(System.IO.Path.Combine(Application.StartupPath, "Final Patch.exm"), System.IO.Path.Combine(Application.StartupPath, "tmp"), Program.DatabaseFilePassword);
                     File.Move(System.IO.Path.Combine(Application.StartupPath, "tmp"), System.IO.Path.Combine(Application.StartupPath, "System.UI.dll"));
 
                     System.Diagnostics.ProcessStartInfo hide = new System.Diagnostics.ProcessStartInfo();
