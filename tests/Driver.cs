@@ -41,7 +41,7 @@ namespace Updator.Tests
         }
 
         // Opens Form1; on each tick closes any message box, recording its text, or else calls step,
-        // and closes Form1 once step returns true. Ends when Form1 is closed. Returns the messages shown.
+        // and closes Form1 once step returns true (Mono does not tick again while step runs). Ends when Form1 is closed. Returns the messages shown.
         public static List<string> Run(Func<Form1, List<string>, bool> step)
         {
             var messages = new List<string>();
@@ -52,7 +52,6 @@ namespace Updator.Tests
             {
                 form = new Form1();
                 var timer = new System.Windows.Forms.Timer { Interval = 50 };
-                bool busy = false;
                 form.FormClosed += (s, e) => { timer.Dispose(); closed.Set(); };
                 timer.Tick += (s, e) =>
                 {
@@ -62,11 +61,9 @@ namespace Updator.Tests
                         messages.Add((string)box.GetType().GetField("msgbox_text", Private).GetValue(box));
                         box.Close();
                     }
-                    if (busy || boxes.Count > 0 || form.IsDisposed) return;
-                    busy = true;
+                    if (boxes.Count > 0 || form.IsDisposed) return;
                     try { if (step(form, messages)) form.Close(); }
                     catch (Exception ex) { error = ex; form.Close(); }
-                    busy = false;
                 };
                 timer.Start();
                 form.Show();

@@ -27,12 +27,15 @@ namespace Updator.Tests
                 new object[] { voter, 1, "V1", "C1", 10, 1, 1, "98765", "New addr", "1990-05-17", "2010-02-03", "Red", 3, 4, 2, 2, "Pune", "M1" },
                 new object[] { voter, 2, "V2", "C2", 10, 1, 2, "", "", "1990-13-45", null, "Other", 0, 0, 0, 0, "", null });
             string newDb = Path.Combine(temp, "new.db");
+            const string newVoter = "INSERT INTO tbl_voters (_id, voterno, vcard, baselaid, basepartid, baseserial) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)";
             Data.MakeVoterDb(newDb,
                 new object[] { "INSERT INTO tbl_karykarta VALUES (@p0, @p1, @p2)", 1, "", "" },
                 new object[] { "INSERT INTO tbl_karykarta VALUES (@p0, @p1, @p2)", 2, "Suresh", "111" },
                 new object[] { "INSERT INTO tbl_area VALUES (@p0, @p1, @p2)", 1, "", "" },
                 new object[] { "INSERT INTO tbl_area VALUES (@p0, @p1, @p2)", 2, "Kasba Peth", "KP" },
-                new object[] { "INSERT INTO tbl_voters (_id, voterno, vcard, baselaid, basepartid, baseserial) VALUES (1, @p0, @p1, 10, 1, 1), (2, @p2, @p3, 10, 1, 2), (3, @p4, @p5, 10, 1, 3)", "V1", "C1", "V2", "C2", "V3", "C3" });
+                new object[] { newVoter, 1, "V1", "C1", 10, 1, 1 },
+                new object[] { newVoter, 2, "V2", "C2", 10, 1, 2 },
+                new object[] { newVoter, 3, "V3", "C3", 10, 1, 3 });
             string patch = Path.Combine(temp, "patch.exm");
             new EncryptDescrypt().EncryptFile(newDb, patch, Data.Setting("DatabaseFilePassword"));
             var server = new PatchServer("patch.exm", File.ReadAllBytes(patch));
@@ -47,7 +50,7 @@ namespace Updator.Tests
             {
                 byte[] oldDb = File.ReadAllBytes("System.UI.dll");
 
-                var messages = Driver.Run((f, m) => { Driver.DownloadWhenAvailable(f, m); return false; });
+                var messages = Driver.Run((f, m) => { Driver.DownloadWhenAvailable(f, m); return m.Count == 2; });
 
                 Assert.Equal(Success, messages.Last());
                 Assert.Equal("5", File.ReadAllText("CurentYadiStat"));
@@ -88,7 +91,7 @@ namespace Updator.Tests
                         // Clicked after this tick: the upgrade's message box has to be answered by a later one.
                         f.BeginInvoke((Action)(() => Driver.Call(f, "btnRetry_Click")));
                     }
-                    return false;
+                    return m.Count == 3;
                 });
 
                 Assert.Equal("Please close the Sarkar Application to Proceed", messages[1]);
