@@ -18,21 +18,23 @@ namespace Updator.Tests
             Directory.CreateDirectory(temp);
             Directory.CreateDirectory("votersdb");
             File.WriteAllText("CurentYadiStat", "4");
+            const string worker = "INSERT INTO tbl_karykarta VALUES (@p0, @p1, @p2)";
+            const string area = "INSERT INTO tbl_area VALUES (@p0, @p1, @p2)";
             const string voter = "INSERT INTO tbl_voters (_id, voterno, vcard, baselaid, basepartid, baseserial, mobile, newaddr, birthdate, aniversary, color, jid, rid, aid, kid, native, mobileID) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13, @p14, @p15, @p16)";
             Data.MakeVoterDb("System.UI.dll",
-                new object[] { "INSERT INTO tbl_karykarta VALUES (@p0, @p1, @p2)", 1, "", "" },
-                new object[] { "INSERT INTO tbl_karykarta VALUES (@p0, @p1, @p2)", 2, "Ramesh", "999" },
-                new object[] { "INSERT INTO tbl_area VALUES (@p0, @p1, @p2)", 1, "", "" },
-                new object[] { "INSERT INTO tbl_area VALUES (@p0, @p1, @p2)", 2, "Shivaji Nagar", "SN" },
+                new object[] { worker, 1, "", "" },
+                new object[] { worker, 2, "Ramesh", "999" },
+                new object[] { area, 1, "", "" },
+                new object[] { area, 2, "Shivaji Nagar", "SN" },
                 new object[] { voter, 1, "V1", "C1", 10, 1, 1, "98765", "New addr", "1990-05-17", "2010-02-03", "Red", 3, 4, 2, 2, "Pune", "M1" },
                 new object[] { voter, 2, "V2", "C2", 10, 1, 2, "", "", "1990-13-45", null, "Other", 0, 0, 0, 0, "", null });
             string newDb = Path.Combine(temp, "new.db");
             const string newVoter = "INSERT INTO tbl_voters (_id, voterno, vcard, baselaid, basepartid, baseserial) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)";
             Data.MakeVoterDb(newDb,
-                new object[] { "INSERT INTO tbl_karykarta VALUES (@p0, @p1, @p2)", 1, "", "" },
-                new object[] { "INSERT INTO tbl_karykarta VALUES (@p0, @p1, @p2)", 2, "Suresh", "111" },
-                new object[] { "INSERT INTO tbl_area VALUES (@p0, @p1, @p2)", 1, "", "" },
-                new object[] { "INSERT INTO tbl_area VALUES (@p0, @p1, @p2)", 2, "Kasba Peth", "KP" },
+                new object[] { worker, 1, "", "" },
+                new object[] { worker, 2, "Suresh", "111" },
+                new object[] { area, 1, "", "" },
+                new object[] { area, 2, "Kasba Peth", "KP" },
                 new object[] { newVoter, 1, "V1", "C1", 10, 1, 1 },
                 new object[] { newVoter, 2, "V2", "C2", 10, 1, 2 },
                 new object[] { newVoter, 3, "V3", "C3", 10, 1, 3 });
