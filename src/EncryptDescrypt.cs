@@ -12,9 +12,10 @@ namespace Updator
         public static extern bool ZeroMemory(IntPtr Destination, int Length);
         public string GenerateKey()
         {
-            // Create an instance of Symetric Algorithm. Key and IV is generated automatically.
-            DESCryptoServiceProvider desCrypto = (DESCryptoServiceProvider)DESCryptoServiceProvider.Create();
-            return ASCIIEncoding.ASCII.GetString(desCrypto.Key);
+            // 12 random bytes in Base64 make a key of 16 characters: the 16-byte key and IV that EncryptFile and DecryptFile take.
+            byte[] keyBytes = new byte[12];
+            RandomNumberGenerator.Create().GetBytes(keyBytes);
+            return Convert.ToBase64String(keyBytes);
         }
 
         public void EncryptFile(string inputFile, string outputFile, string skey)
@@ -51,6 +52,7 @@ namespace Updator
             }
             catch (Exception ex)
             {
+                throw ex;
             }
         }
 

@@ -76,7 +76,8 @@ namespace Updator
 
         private void backgroundWorker1_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
-            if (remoteVer > localVer) { MessageBox.Show("New version is available\n Click on Download to start the update", "Available", MessageBoxButtons.OK, MessageBoxIcon.Information); btnDownload.Enabled = true; }
+            if (e.Error != null) { MessageBox.Show(e.Error.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error); }
+            else if (remoteVer > localVer) { MessageBox.Show("New version is available\n Click on Download to start the update", "Available", MessageBoxButtons.OK, MessageBoxIcon.Information); btnDownload.Enabled = true; }
             else { MessageBox.Show("You currently have the latest version", "Not Available", MessageBoxButtons.OK, MessageBoxIcon.Information); }
             
         }
@@ -109,14 +110,14 @@ namespace Updator
                         {
                             int count = 0;
 
-                            byte[] data = new byte[sizeResponse_Return];
+                            byte[] data = new byte[sizeResponse_Return < 0 ? 81920 : sizeResponse_Return];
                             while ((count = streamToRead.Read(data, 0, data.Length)) > 0)
                             {
                                 streamToWrite.Write(data, 0, count);
                                 totalCountBytes += count;
 
                                 double totalBytes = (double)totalCountBytes;
-                                double totalData = (double)data.Length;
+                                double totalData = (double)(sizeResponse_Return < 0 ? totalCountBytes : data.Length);
 
                                 double count_return = totalBytes / totalData;
                                 int total_return = (int)(count_return * 100);
@@ -177,13 +178,14 @@ namespace Updator
             {
                 SetText("Upgrading Database");
                 EncryptDescrypt _encryptDescrypt = new EncryptDescrypt();
+                SQLiteConnection m_dbConnection = null;
                 try
                 {
                     _encryptDescrypt.EncryptFile(System.IO.Path.Combine(Application.StartupPath, "System.UI.dll"), System.IO.Path.Combine(Application.StartupPath, "votersdb", "oldDb_" + DateTime.Now.ToString("ddMMyyyyHHmmss")), Program.DatabaseFilePassword);
                     string oldDbPath = Path.Combine(Path.GetTempPath(), "oldDb_" + DateTime.Now.ToString("ddMMyyyyHHmmss"));
                     File.Copy(System.IO.Path.Combine(Application.StartupPath, "System.UI.dll"), oldDbPath, true);
-                    File.Delete(System.IO.Path.Combine(Application.StartupPath, "System.UI.dll"));
                     _encryptDescrypt.DecryptFile(System.IO.Path.Combine(Application.StartupPath, "Final Patch.exm"), System.IO.Path.Combine(Application.StartupPath, "tmp"), Program.DatabaseFilePassword);
+                    File.Delete(System.IO.Path.Combine(Application.StartupPath, "System.UI.dll"));
                     File.Move(System.IO.Path.Combine(Application.StartupPath, "tmp"), System.IO.Path.Combine(Application.StartupPath, "System.UI.dll"));
 
                     System.Diagnostics.ProcessStartInfo hide = new System.Diagnostics.ProcessStartInfo();
@@ -195,7 +197,7 @@ namespace Updator
 
                     SetText("");
 
-                    SQLiteConnection m_dbConnection = new SQLiteConnection("Data Source=" + Path.Combine(Application.StartupPath, "System.UI.dll") + ";Version=3;");
+                    m_dbConnection = new SQLiteConnection("Data Source=" + Path.Combine(Application.StartupPath, "System.UI.dll") + ";Version=3;");
 
                     //insert data
                     insertData(m_dbConnection, oldDbPath);
@@ -217,6 +219,7 @@ namespace Updator
                 }
                 catch (Exception ex)
                 {
+                    if (m_dbConnection != null) { m_dbConnection.Dispose(); }
                     MessageBox.Show(ex.Message, "Error updating Database", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
@@ -307,6 +310,7 @@ namespace Updator
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                throw;
             }
             finally
             {

@@ -29,7 +29,7 @@ namespace Updator
             }
 	        catch
 	        {
-		        return null;
+		        throw;
 	        }
             finally
             {

@@ -7,12 +7,14 @@ namespace Updator.Tests
 {
     public class DownloadTests : FolderTests
     {
-        [Fact]
-        public void Download_saves_the_served_patch_with_the_progress_at_100()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Download_saves_the_served_patch_with_the_progress_at_100(bool withoutLength)
         {
             var patch = new byte[5000];
             new Random(1).NextBytes(patch);
-            using (var server = new PatchServer("patch.exm", patch))
+            using (var server = new PatchServer("patch.exm", patch) { Chunked = withoutLength })
             {
                 Data.SetServerRows(new object[] { "Desktop", 1, server.Url + "patch.exm" });
                 Form1 form = null;

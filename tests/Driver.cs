@@ -88,12 +88,13 @@ namespace Updator.Tests
         }
     }
 
-    // Serves byte arrays over HTTP on 127.0.0.1; any other path is answered 404.
+    // Serves byte arrays over HTTP on 127.0.0.1, chunked (without Content-Length) when asked; any other path is answered 404.
     sealed class PatchServer : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
         readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
         public readonly string Url;
+        public bool Chunked;
 
         public PatchServer(string name = null, byte[] content = null)
         {
@@ -117,7 +118,8 @@ namespace Updator.Tests
                 {
                     if (files.TryGetValue(context.Request.Url.AbsolutePath, out byte[] body))
                     {
-                        context.Response.ContentLength64 = body.Length;
+                        if (Chunked) context.Response.SendChunked = true;
+                        else context.Response.ContentLength64 = body.Length;
                         context.Response.OutputStream.Write(body, 0, body.Length);
                     }
                     else context.Response.StatusCode = 404;

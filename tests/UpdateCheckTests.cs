@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -29,6 +30,23 @@ namespace Updator.Tests
             Assert.Equal("http://127.0.0.1/7.exm", Driver.Get(form, "_url"));
             Assert.Equal(canDownload, ((Button)Driver.Get(form, "btnDownload")).Enabled);
             Assert.Equal(localAfter, File.ReadAllText("CurentYadiStat"));
+        }
+
+        [Fact]
+        public void Update_check_that_cannot_reach_the_server_says_so_and_offers_no_download()
+        {
+            var setting = typeof(Form1).Assembly.GetType("Updator.Program").GetField("Mysqlserver");
+            string server = (string)setting.GetValue(null);
+            setting.SetValue(null, server.Replace("Port=3306", "Port=1"));
+            Form1 form = null;
+            try
+            {
+                var messages = Driver.Run((f, m) => { form = f; return m.Count == 1; });
+
+                Assert.StartsWith("Unable to connect", messages.Single());
+                Assert.False(((Button)Driver.Get(form, "btnDownload")).Enabled);
+            }
+            finally { setting.SetValue(null, server); }
         }
     }
 }

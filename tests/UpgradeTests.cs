@@ -12,8 +12,9 @@ namespace Updator.Tests
         const string Success = "Database update Completed Successfully";
         readonly string temp = Path.Combine(Path.GetTempPath(), "updator-test-" + Guid.NewGuid());
 
-        // Old System.UI.dll with the user's data; the served patch is a newer database with one more voter.
-        PatchServer ServeUpgrade()
+        // Old System.UI.dll with the user's data; the served patch is a newer database with one more voter,
+        // changed by patchChange (SQL) and encrypted with password when given.
+        PatchServer ServeUpgrade(string patchChange = null, string password = null)
         {
             Directory.CreateDirectory(temp);
             Directory.CreateDirectory("votersdb");
@@ -37,9 +38,10 @@ namespace Updator.Tests
                 new object[] { area, 2, "Kasba Peth", "KP" },
                 new object[] { newVoter, 1, "V1", "C1", 10, 1, 1 },
                 new object[] { newVoter, 2, "V2", "C2", 10, 1, 2 },
-                new object[] { newVoter, 3, "V3", "C3", 10, 1, 3 });
+                new object[] { newVoter, 3, "V3", "C3", 10, 1, 3 },
+                new object[] { patchChange ?? "VACUUM" });
             string patch = Path.Combine(temp, "patch.exm");
-            new EncryptDescrypt().EncryptFile(newDb, patch, Data.Setting("DatabaseFilePassword"));
+            new EncryptDescrypt().EncryptFile(newDb, patch, password ?? Data.Setting("DatabaseFilePassword"));
             var server = new PatchServer("patch.exm", File.ReadAllBytes(patch));
             Data.SetServerRows(new object[] { "Desktop", 5, server.Url + "patch.exm" });
             return server;
@@ -68,6 +70,37 @@ namespace Updator.Tests
                 new EncryptDescrypt().DecryptFile(backup, decrypted, Data.Setting("DatabaseFilePassword"));
                 Assert.Equal(oldDb, File.ReadAllBytes(decrypted));
             }
+        }
+
+        // A patch made with another password, a patch whose workers have no mobile column, no folder for the backup.
+        [Theory]
+        [InlineData("another password", null, true)]
+        [InlineData(null, "ALTER TABLE tbl_karykarta DROP COLUMN kmob", true)]
+        [InlineData(null, null, false)]
+        public void Upgrade_that_fails_says_so_keeps_the_version_and_a_database(string password, string patchChange, bool backupFolder)
+        {
+            using (ServeUpgrade(patchChange, password))
+            {
+                if (!backupFolder) Directory.Delete("votersdb");
+
+                var messages = Driver.Run((f, m) => { Driver.DownloadWhenAvailable(f, m); return m.Count >= 2; });
+
+                Assert.NotEqual(Success, messages.Last());
+                Assert.Equal("4", File.ReadAllText("CurentYadiStat"));
+                Assert.True(File.Exists("System.UI.dll"));
+            }
+        }
+
+        [Fact]
+        public void A_generated_key_encrypts_and_decrypts_a_file()
+        {
+            Directory.CreateDirectory(temp);
+            string key = new EncryptDescrypt().GenerateKey();
+
+            new EncryptDescrypt().EncryptFile("voters.sql", Path.Combine(temp, "voters.enc"), key);
+            new EncryptDescrypt().DecryptFile(Path.Combine(temp, "voters.enc"), Path.Combine(temp, "voters.dec"), key);
+
+            Assert.Equal(File.ReadAllBytes("voters.sql"), File.ReadAllBytes(Path.Combine(temp, "voters.dec")));
         }
 
         [Fact]
