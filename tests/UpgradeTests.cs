@@ -38,8 +38,8 @@ namespace Updator.Tests
                 new object[] { area, 2, "Kasba Peth", "KP" },
                 new object[] { newVoter, 1, "V1", "C1", 10, 1, 1 },
                 new object[] { newVoter, 2, "V2", "C2", 10, 1, 2 },
-                new object[] { newVoter, 3, "V3", "C3", 10, 1, 3 },
-                new object[] { patchChange ?? "VACUUM" });
+                new object[] { newVoter, 3, "V3", "C3", 10, 1, 3 });
+            if (patchChange != null) Data.Query(newDb, patchChange);
             string patch = Path.Combine(temp, "patch.exm");
             new EncryptDescrypt().EncryptFile(newDb, patch, password ?? Data.Setting("DatabaseFilePassword"));
             var server = new PatchServer("patch.exm", File.ReadAllBytes(patch));
