@@ -35,7 +35,6 @@ namespace Updator
         }
         private void Form1_Load(object sender, EventArgs e)
         {
-            EncryptDescrypt _encdesc = new EncryptDescrypt();
             btnRetry.Visible = false;
 
             if (File.Exists(@"SarkarP.del"))
@@ -93,37 +92,31 @@ namespace Updator
             try
             {
                 downloadComplete = false;
-                string URL = _url;
                 string destinationPath = System.IO.Path.Combine(Application.StartupPath, "Final Patch.exm");
-                Uri uri = new Uri(URL);
-                System.Net.HttpWebRequest webRequest = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(uri);
-                System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)webRequest.GetResponse();
+                Uri uri = new Uri(_url);
+                WebResponse response = WebRequest.Create(uri).GetResponse();
                 response.Close();
-                long sizeResponse_Return = response.ContentLength;
+                long contentLength = response.ContentLength;
 
                 long totalCountBytes = 0;
                 using (WebClient client = new WebClient())
                 {
-                    using (Stream streamToRead = client.OpenRead(new Uri(URL)))
+                    using (Stream streamToRead = client.OpenRead(uri))
                     {
                         using (Stream streamToWrite = new FileStream(destinationPath, FileMode.Create, FileAccess.Write, FileShare.None))
                         {
                             int count = 0;
 
-                            byte[] data = new byte[sizeResponse_Return < 0 ? 81920 : sizeResponse_Return];
+                            byte[] data = new byte[contentLength < 0 ? 81920 : contentLength];
                             while ((count = streamToRead.Read(data, 0, data.Length)) > 0)
                             {
                                 streamToWrite.Write(data, 0, count);
                                 totalCountBytes += count;
 
-                                double totalBytes = (double)totalCountBytes;
-                                double totalData = (double)(sizeResponse_Return < 0 ? totalCountBytes : data.Length);
+                                int percentage = (int)((double)totalCountBytes / (contentLength < 0 ? totalCountBytes : data.Length) * 100);
 
-                                double count_return = totalBytes / totalData;
-                                int total_return = (int)(count_return * 100);
-
-                                SetText("Downloading: " + total_return + "%");
-                                bgDownloader.ReportProgress(total_return);
+                                SetText("Downloading: " + percentage + "%");
+                                bgDownloader.ReportProgress(percentage);
                             }
 
                             streamToWrite.Close();
@@ -449,7 +442,7 @@ namespace Updator
                 {
                     try
                     {
-                        DateTime bdt = DateTime.ParseExact(dataRow["birthdate"].ToString().Trim() , "yyyy-MM-dd", null);
+                        DateTime.ParseExact(dataRow["birthdate"].ToString().Trim() , "yyyy-MM-dd", null);
                         insertCommand.Parameters["@upval"].Value = dataRow["birthdate"].ToString().Trim();
                         insertCommand.Parameters["@voterno"].Value = dataRow["_id"].ToString().Trim();
                         insertCommand.Parameters["@baselaid"].Value = dataRow["baselaid"].ToString().Trim();
@@ -494,7 +487,7 @@ namespace Updator
                 {
                     try
                     {
-                        DateTime bdt = DateTime.ParseExact(dataRow["aniversary"].ToString().Trim(), "yyyy-MM-dd", null);
+                        DateTime.ParseExact(dataRow["aniversary"].ToString().Trim(), "yyyy-MM-dd", null);
                         insertCommand.Parameters["@upval"].Value = dataRow["aniversary"].ToString().Trim();
                         insertCommand.Parameters["@voterno"].Value = dataRow["_id"].ToString().Trim();
                         insertCommand.Parameters["@baselaid"].Value = dataRow["baselaid"].ToString().Trim();
