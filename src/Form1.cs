@@ -166,8 +166,8 @@ namespace Updator
 
         private void upgradeDb()
         {
-            Process[] _procnA = Process.GetProcessesByName("Sarkar V3.0");
-            if (_procnA.Length == 0)
+            Process[] sarkarProcesses = Process.GetProcessesByName("Sarkar V3.0");
+            if (sarkarProcesses.Length == 0)
             {
                 SetText("Upgrading Database");
                 EncryptDescrypt _encryptDescrypt = new EncryptDescrypt();
@@ -224,17 +224,17 @@ namespace Updator
             upgradeDb();
         }
 
-        delegate void SetTextCallback(string indxVal);
-        private void SetText(string indxVal)
+        delegate void SetTextCallback(string text);
+        private void SetText(string text)
         {
             if (this.lblStatus.InvokeRequired)
             {
                 SetTextCallback d = new SetTextCallback(SetText);
-                this.Invoke(d, new object[] { indxVal });
+                this.Invoke(d, new object[] { text });
             }
             else
             {
-                this.lblStatus.Text = indxVal;
+                this.lblStatus.Text = text;
             }
         }
 
