@@ -23,16 +23,16 @@ namespace Updator
 
             try
             {
-                using (RijndaelManaged encryptor = new RijndaelManaged())
+                using (RijndaelManaged rijndael = new RijndaelManaged())
                 {
                     byte[] key = UTF8Encoding.UTF8.GetBytes(skey);
 
                     byte[] IV = UTF8Encoding.UTF8.GetBytes(skey);
                     using (FileStream fsCrypt = new FileStream(outputFile, FileMode.Create))
                     {
-                        using (ICryptoTransform encryptor1 = encryptor.CreateEncryptor(key, IV))
+                        using (ICryptoTransform encryptor = rijndael.CreateEncryptor(key, IV))
                         {
-                            using (CryptoStream cryptostream = new CryptoStream(fsCrypt, encryptor1, CryptoStreamMode.Write))
+                            using (CryptoStream cryptostream = new CryptoStream(fsCrypt, encryptor, CryptoStreamMode.Write))
                             {
 
                                 using (FileStream fsIn = new FileStream(inputFile, FileMode.Open))
@@ -61,7 +61,7 @@ namespace Updator
             try
             {
 
-            using (RijndaelManaged encryptor = new RijndaelManaged())
+            using (RijndaelManaged rijndael = new RijndaelManaged())
             {
                 byte[] key = UTF8Encoding.UTF8.GetBytes(skey);
 
@@ -71,9 +71,9 @@ namespace Updator
                     {
                         using (FileStream fsOut = new FileStream(outputFile, FileMode.Create))
                         {
-                            using (ICryptoTransform encryptor1 = encryptor.CreateDecryptor(key, IV))
+                            using (ICryptoTransform decryptor = rijndael.CreateDecryptor(key, IV))
                             {
-                                using (CryptoStream cryptostream = new CryptoStream(fsCrypt, encryptor1, CryptoStreamMode.Read))
+                                using (CryptoStream cryptostream = new CryptoStream(fsCrypt, decryptor, CryptoStreamMode.Read))
                                 {
                                     int data;
                                     while ((data = cryptostream.ReadByte()) != -1)
