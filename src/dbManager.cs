@@ -27,10 +27,6 @@ namespace Updator
                 st.Fill(dt);
                 return dt;
             }
-	        catch
-	        {
-		        throw;
-	        }
             finally
             {
                 smd.Dispose();
